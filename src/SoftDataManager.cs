@@ -1,0 +1,262 @@
+using System;
+using System.IO;
+using ES2;
+using UnityEngine;
+using XLua;
+using System.Collections.Generic;
+using System.Diagnostics;
+using ICSharpCode.SharpZipLib.Zip;
+using UnityEngine.UI;
+using UnityEngine.SceneManagement;
+using Debug = UnityEngine.Debug;
+
+[Hotfix(HotfixFlag.Stateless)]
+public class SoftDataManager
+{
+    public Dictionary<string, string> softpath;
+    public Dictionary<string, ushort> softversion;
+    public Dictionary<string, SoftData> SoftDataList;
+    public List<string> SoftTypeList;
+    public List<string> SoftPower;
+
+    public string openstring;
+    public ReDownLoad redown;
+    public string panfu;
+    public DeleZipFile dzf;
+
+    private static SoftDataManager _instance;
+
+    public SoftDataManager()
+    {
+        softpath = new Dictionary<string, string>();
+        softversion = new Dictionary<string, ushort>();
+        SoftPower = new List<string>();
+        openstring = "PeldaZaOpen";
+        UIManager.GetInstance.DownOrLoadBegin += IsSteup;
+        dzf += DeleZip;
+        List<string> txt = LoadFile(Application.persistentDataPath, "Download.txt");
+        if(txt != null && txt.Count>0)
+        {
+         foreach (var str in txt)
+         {
+          string[] infos = str.Split('*');
+          if (infos.Length > 1)
+          {
+           softpath.Add(infos[0], infos[1]);
+          }
+         }
+        }
+        if (Application.platform == RuntimePlatform.WindowsPlayer ||
+         Application.platform == RuntimePlatform.WindowsEditor)
+        {
+         if (Directory.Exists("D:/"))
+         {
+          panfu = "D:/";
+         }
+         else if (Directory.Exists("E:/"))
+         {
+          panfu = "E:/";
+         }
+         else if (Directory.Exists("F:/"))
+         {
+          panfu = "F:/";
+         }
+         else if (Directory.Exists("C:/"))
+         {
+          panfu = "C:/";
+         }
+         else
+         {
+          panfu = "G:/";
+         }
+        }
+    }
+    public void Init()
+    {
+        SoftDataList = UIManager.GetInstance.dontdate.SoftDataList;
+        SoftTypeList = UIManager.GetInstance.dontdate.SoftTypeList;
+    }
+    public void IsSteup(string softname)
+    {
+        Action<float, string> action = UIManager.GetInstance.ProgressSlider;
+
+        string sp = string.Empty;
+        string softname2 = string.Empty;
+        if (Application.platform == RuntimePlatform.WindowsPlayer ||
+            Application.platform == RuntimePlatform.WindowsEditor)
+        {
+            softname2 = panfu + "睿卡软件库(勿删)/";
+            sp = Application.persistentDataPath + "/softeware/";
+        }
+        else if (Application.platform == RuntimePlatform.Android ||
+                 Application.platform == RuntimePlatform.IPhonePlayer)
+        {
+            softname2 = Application.persistentDataPath + "/" + SoftDataList[softname].installpath;
+            sp = Application.persistentDataPath + "/" + SoftDataList[softname].savepath;
+        }
+        HttpManager.GetInstance.DownLoad(SoftDataList[softname].downpath, sp, softname, softname2, action);
+    }
+
+    public void DeleZip(string softname)
+    {
+        var path = Application.persistentDataPath + "/softeware/" + softname + ".zip";
+        File.Delete(path);
+    }
+
+    public void CheckFiles(string softname, bool ischecked = true)
+    {
+        if (ischecked)
+        {
+            long length = HttpManager.GetInstance.GetLength(SoftDataList[softname].downpath);
+            string path = Application.persistentDataPath + "/softeware/" + softname + ".zip";
+            if (File.Exists(path))
+            {
+                FileInfo info = new FileInfo(path);
+
+                if (info.Length != length)
+                {
+                    redown(softname, 2);
+                    return;
+                }
+            }
+
+        }
+        string path2 = "/睿卡软件库(勿删)/" + SoftDataList[softname].installpath;
+        DirectoryInfo dir = null;
+        if (Application.platform == RuntimePlatform.WindowsPlayer ||
+                     Application.platform == RuntimePlatform.WindowsEditor)
+        {
+            if (Directory.Exists(panfu + path2))
+            {
+                dir = new DirectoryInfo(panfu + path2);
+            }
+            else
+            {
+                redown(softname, 1);
+                return;
+            }
+        }
+        else if (Application.platform == RuntimePlatform.Android||Application.platform == RuntimePlatform.IPhonePlayer)
+        {
+            dir = new DirectoryInfo(Application.persistentDataPath + "/" + path2);
+        }
+        string p = Findexe(dir, path2, softname);
+        if (p != string.Empty)
+        {
+            string sd = SoftDataList[softname].exename.Split('.')[0];
+            var m = Process.GetProcessesByName(sd);
+            if (m.Length >= 1)
+            {
+                return;
+            }
+
+            OpenExe(p);
+
+        }
+        else
+        {
+            redown(softname, 1);
+        }
+    }
+
+    public string Findexe(DirectoryInfo dirinfo, string path, string softname)
+    {
+        string exepath = string.Empty;
+        FileSystemInfo[] fileinfo = dirinfo.GetFileSystemInfos();
+        for (int i = 0; i < fileinfo.Length; i++)
+        {
+            if (fileinfo[i] is DirectoryInfo)
+            {
+                exepath = Findexe((DirectoryInfo)fileinfo[i], System.IO.Path.Combine(path, fileinfo[i].Name), softname);
+                if (exepath != string.Empty)
+                {
+                    break;
+                }
+            }
+            else
+            {
+                if (fileinfo[i].Name == SoftDataList[softname].exename)
+                {
+                    exepath = fileinfo[i].FullName;
+                    break;
+                }
+            }
+        }
+        return exepath;
+    }
+
+    public void OpenExe(string softexepath)
+    {
+        Process process = Process.Start(softexepath, openstring);
+    }
+
+    public void RepairFile(string softname)
+    {
+
+    }
+    public static SoftDataManager GetInstance
+    {
+        get
+        {
+            if (_instance == null)
+            {
+                _instance = new SoftDataManager();
+            }
+            return _instance;
+        }
+
+    }
+
+    public void CreateFile(string path, string name, string info,bool bz=false)
+    {
+        if (bz)
+        {
+            if (File.Exists(path + "//" + name))
+            {
+                File.Delete(path + "//" + name);
+            }
+        }
+        FileInfo fileInfo = new FileInfo(path + "//" + name);
+        StreamWriter sw;
+        if (!fileInfo.Exists)
+        {
+            sw = fileInfo.CreateText();
+        }
+        else
+        {
+            sw = fileInfo.AppendText();
+        }
+        sw.WriteLine(info);
+        sw.Close();
+        sw.Dispose();
+    }
+    public List<string> LoadFile(string path,string name)
+    {
+        StreamReader sr = null;
+        try
+        {
+            sr = File.OpenText(path + "//" + name);
+        }
+        catch (Exception)
+        {
+            return null;
+        }
+        List<string> arry = new List<string>();
+         
+                string line;
+                while ((line = sr.ReadLine()) != null)
+                {
+                    arry.Add(line);
+                }
+                sr.Close();
+                sr.Dispose();
+        return arry;
+    }
+    public void DeleteFile(string path, string name)
+    {
+        File.Delete(path + "//" + name);
+    }
+
+    public delegate void ReDownLoad(string recname, int bz);
+    public delegate void DeleZipFile(string softname);
+}
