@@ -210,16 +210,16 @@ public class Softicon : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler
     /// 删除课件
     /// </summary>
     public void DelSoft() {
-        // Deletion waits for confirmation through AppTools.noticetrue.
-        AppTools.Notices("确定要删除？删除操作不可逆，请谨慎操作！！！",1);
+        // Deletion waits for confirmation through ComPort.noticetrue.
+        ComPort.Notices("确定要删除？删除操作不可逆，请谨慎操作！！！",1);
 
-        AppTools.noticetrue = () => DelQueren();
+        ComPort.noticetrue = () => DelQueren();
 
     }
 
     private void DelQueren()
     {
-        AppTools.noticetrue = null;
+        ComPort.noticetrue = null;
         // Uses the softname field, not sd.softname. If it is empty, no file is deleted, but the
         // button is still hidden.
         if (!string.IsNullOrEmpty(softname))

@@ -7,6 +7,7 @@ using System.IO;
 using XLua;
 using System.Windows.Forms;
 using LitJson;
+using Application = UnityEngine.Application;
 
 [XLua.Hotfix(XLua.HotfixFlag.Stateless)]
 public class UpImage : MonoBase
