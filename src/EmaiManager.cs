@@ -37,10 +37,10 @@ public class EmaiManager
         }
 
         // 实例化一个Smtp客户端
-        SmtpClient smtp = new SmtpClient("smtp.qq.com");
+        SmtpClient smtp = new SmtpClient(AppTools.MailHost);
 
         //邮件服务器和端口  
-        smtp.Port = 587;
+        smtp.Port = AppTools.MailPort;
         smtp.Credentials = new System.Net.NetworkCredential("sender@mail.example", "<SMTP_PASSWORD>");
         smtp.EnableSsl = true;
 
