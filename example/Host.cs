@@ -76,7 +76,11 @@ public static class Host
         {
             T[] handlers = t.gameObject.GetComponents<T>();
             if (handlers.Length == 0) continue;
-            foreach (T h in handlers) action(h);
+            foreach (T h in handlers)
+            {
+                try { action(h); }
+                catch (Exception e) { Debug.LogException(e); }
+            }
             return;
         }
     }

@@ -162,7 +162,7 @@ public class DontDestoryData :MonoBase
         }
         else if (bz == "btn")
         {
-            if (File.Exists(Application.persistentDataPath + "/Btn.txt"))
+            if (File.Exists(Application.persistentDataPath + "/btn.txt"))
             {
                 List<string> json = LoginManager.GetInstance.LoadFile(Application.persistentDataPath + "/", "btn.txt");
                 MenuJson fileJson = JsonUtility.FromJson<MenuJson>(json[0]);
@@ -249,7 +249,7 @@ public class DontDestoryData :MonoBase
         yield return www;
         if(!string.IsNullOrEmpty(www.error))
         {
-            LoginManager.GetInstance.Members["registload"].GetComponent<Text>().text = "正在注册，请稍等.....";
+            LoginManager.GetInstance.Members["registloadtext"].GetComponent<Text>().text = "正在注册，请稍等.....";
             LoginManager.GetInstance.Members["registload"].SetActive(false);
             LoginManager.GetInstance.Members["RegistPanle"].SetActive(false);
             loadimgfile();

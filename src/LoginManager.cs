@@ -252,6 +252,10 @@ public class LoginManager : MonoBase
 		NetworkInterface[] array = allNetworkInterfaces;
 		foreach (NetworkInterface networkInterface in array)
 		{
+			if (networkInterface.NetworkInterfaceType == NetworkInterfaceType.Loopback)
+			{
+				continue;
+			}
 			PhysicalAddress physicalAddress = networkInterface.GetPhysicalAddress();
 			byte[] addressBytes = physicalAddress.GetAddressBytes();
 			StringBuilder stringBuilder = new StringBuilder();

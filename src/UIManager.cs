@@ -103,14 +103,12 @@ public class UIManager : ManagerBase {
                 }
                 else
                 {
-                    // CloseSoft is a plain method, not an iterator, so this string-based coroutine
-                    // start does not run its body.
-                    StartCoroutine("CloseSoft");
+                    CloseSoft();
                 }
             }
             else
             {
-                StartCoroutine("CloseSoft");
+                CloseSoft();
             }
         }
         else

@@ -89,8 +89,8 @@ public class UpImage : MonoBase
             string[] url1 = url.Split('/');
             string path = DataPath + "/Head/" + url1[url1.Length - 1];
             byte[] bytes=img.EncodeToPNG();
-            // Local files (1) are not rewritten; the Head folder must already exist or the write
-            // throws.
+            // Local files (1) are not rewritten; the Head folder is created when missing.
+            Directory.CreateDirectory(DataPath + "/Head/");
             if(isdownload==0||isdownload==2)
             File.WriteAllBytes(path, bytes);
             if (isdownload == 0)
@@ -111,11 +111,15 @@ public class UpImage : MonoBase
         if (File.Exists(imagePath))
         {
             FileInfo fileInfo = new FileInfo(imagePath);
-            // Integer division: a 51199-byte file gives 49 and is left alone, so smaller pictures
-            // are neither compressed nor uploaded.
+            // Integer division: a 51199-byte file gives 49 and is uploaded as it is, without
+            // compression.
             if ((fileInfo.Length / 1024 )>= limitI)
             {
                 StartCoroutine(Compress(imagePath, (str, bytes) => { action(str, bytes); }));
+            }
+            else
+            {
+                action(imagePath, File.ReadAllBytes(imagePath));
             }
         }
     }

@@ -1,7 +1,8 @@
 #!/usr/bin/env bash
-# Makes the mail stand-in's certificate (CN=localhost) in the data folder and trusts it for Mono.
+# Makes the mail stand-in's certificate (CN=localhost) once, in ~/.launcher-mail, and trusts it
+# for Mono. One certificate for the machine: two trusted ones of the same name confuse Mono's TLS.
 set -euo pipefail
-dir=${1:-data}
+dir=$HOME/.launcher-mail
 mkdir -p "$dir"
 if [ ! -f "$dir/mail.pfx" ]; then
   openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj /CN=localhost \
