@@ -164,6 +164,11 @@ public class Softicon : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler
         SoftDataManager.GetInstance.dzf(sd.softname);
         download.gameObject.SetActive(true);
         sl.progress_notices.text = "下载中";
+        // Reset to 0 so the row does not take the finished old download for the new one.
+        if (UIManager.GetInstance.progressdic.ContainsKey(sd.softname))
+        {
+            UIManager.GetInstance.progressdic[sd.softname] = 0;
+        }
         temp.enabled = false;
         power.text = "下载中";
         power.gameObject.SetActive(false);
