@@ -258,9 +258,10 @@ public class ComPort : MonoBehaviour {
             // trailing empty part is skipped, and an odd final digit becomes its own byte.
             string hexStr = System.Text.RegularExpressions.Regex.Replace(shex, ".{2}", "$0 ");
             string[] hexArr = hexStr.Split(' ');
-            for (int i = 0; i < hexArr.Length - 1; i++)
+            for (int i = 0; i < hexArr.Length; i++)
             {
-                byteList.Add(Convert.ToByte(hexArr[i], 16));
+                if (hexArr[i] != string.Empty)
+                    byteList.Add(Convert.ToByte(hexArr[i], 16));
             }
         }
         return byteList.ToArray();

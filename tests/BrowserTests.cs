@@ -87,15 +87,25 @@ public class BrowserTests
         Player.Do("js DownLoad ../guzheng");
         Assert.Null(Player.Find("download"));
         Player.Do("js DownLoad guzheng");
-        Assert.NotNull(Player.Find("download"));
-        Assert.True(Player.Until(() => Player.Find("download") == null));
+        Assert.True(Player.Until(() => File.Exists(apk) && Player.Find("download") == null));
         Assert.Equal(File.ReadAllBytes(standIns.ServerFile("files/resloadFile/softVersion/guzheng.apk")), File.ReadAllBytes(apk));
         Assert.Equal("http://127.0.0.1:8088/resloadFile/softVersion/", UIManager.GetInstance.H5url);
 
-        Player.Do("js DownLoad guzheng");
-        Player.Do("click h5stop");
-        Assert.Null(Player.Find("download"));
-        Assert.True(UIManager.GetInstance.h5isstop);
+        File.WriteAllBytes(standIns.ServerFile("files/resloadFile/softVersion/big.apk"), new byte[1024 * 1024]);
+        standIns.BackEnd.RateKBps = 256;
+        try
+        {
+            Player.Do("js DownLoad big");
+            Assert.True(Player.Until(() => Player.Find("slider").GetComponent<Slider>().value > 0));
+            Player.Do("click h5stop");
+            Assert.Null(Player.Find("download"));
+            Assert.True(UIManager.GetInstance.h5isstop);
+        }
+        finally
+        {
+            standIns.BackEnd.RateKBps = 0;
+        }
         File.Delete(apk);
+        File.Delete(Path.Combine(Path.GetDirectoryName(apk), "big.apk"));
     }
 }

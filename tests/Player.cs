@@ -86,6 +86,9 @@ public static class Player
         ComPort.notice = null;
         ComPort.noticetrue = ComPort.noticefalse = null;
         ComPort.strProtName = string.Empty;
+        FieldInfo port = typeof(ComPort).GetField("sp", BindingFlags.Static | BindingFlags.NonPublic);
+        if (port.GetValue(null) != null) ((System.IO.Ports.SerialPort)port.GetValue(null)).Close();
+        port.SetValue(null, null);
         lock (Log) Log.Clear();
         Data = data ?? Path.Combine(Path.GetTempPath(), "launcher-player-" + Guid.NewGuid().ToString("N"));
         Host.Start(StandIns.Root, Data);
