@@ -87,7 +87,9 @@ public class BackEnd
 
     void Save(string name, JsonData value)
     {
-        lock (gate) File.WriteAllText(Path.Combine(data, name), value.ToJson(), Encoding.UTF8);
+        JsonWriter writer = new JsonWriter { PrettyPrint = true };
+        value.ToJson(writer);
+        lock (gate) File.WriteAllText(Path.Combine(data, name), writer.ToString(), new UTF8Encoding(false));
     }
 
     string FilePath(string relative) { return Path.Combine(data, "files", relative.TrimStart('/')); }
@@ -102,7 +104,7 @@ public class BackEnd
         }
         catch (Exception e)
         {
-            Console.Error.WriteLine(path + ": " + e);
+            Console.Error.WriteLine(path + ": " + e.Message);
             try { ctx.Response.StatusCode = 500; ctx.Response.Close(); } catch (Exception) { }
         }
     }
