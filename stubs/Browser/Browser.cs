@@ -15,7 +15,6 @@ namespace ZenFulcrum.EmbeddedBrowser
         public JSONNode(object value) { this.value = value; }
         public JSONNode(List<JSONNode> items) { this.items = items; }
         public JSONNode this[int index] { get { return items != null && index < items.Count ? items[index] : new JSONNode((object)null); } }
-        public int Count { get { return items == null ? 0 : items.Count; } }
         public static explicit operator string(JSONNode n) { return n.value == null ? null : n.value.ToString(); }
     }
 

@@ -17,11 +17,10 @@ namespace UnityEngine
     public class Sprite : Object
     {
         public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
         {
-            return new Sprite { texture = texture, rect = rect };
+            return new Sprite { texture = texture };
         }
 
         internal static Sprite Blank(string name) { return new Sprite { name = name }; }
@@ -30,7 +29,6 @@ namespace UnityEngine
     public class Texture2D : Object
     {
         readonly Bitmap bitmap;
-        public Texture2D(int width, int height) { bitmap = new Bitmap(width, height); }
         Texture2D(Bitmap bmp) { bitmap = bmp; }
         public int width { get { return bitmap.Width; } }
         public int height { get { return bitmap.Height; } }

@@ -9,7 +9,7 @@ using System.Reflection;
 namespace UnityEngine
 {
     public enum LogType { Error, Assert, Warning, Log, Exception }
-    public enum RuntimePlatform { WindowsEditor, WindowsPlayer, Android, IPhonePlayer, LinuxPlayer }
+    public enum RuntimePlatform { WindowsEditor, WindowsPlayer, Android, IPhonePlayer }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public class RequireComponent : Attribute
@@ -38,12 +38,6 @@ namespace UnityEngine
         {
             GameObject go = target as GameObject ?? (target as Component).gameObject;
             go.transform.root.gameObject.keep = true;
-        }
-
-        public static void Destroy(Object obj)
-        {
-            GameObject go = obj as GameObject;
-            if (go != null) Engine.DestroyTree(go);
         }
 
         public override string ToString() { return name; }
@@ -177,10 +171,6 @@ namespace UnityEngine
             foreach (Coroutine c in Engine.routines.Where(c => c.owner == this && c.methodName == methodName)) c.stopped = true;
         }
 
-        public void StopAllCoroutines()
-        {
-            foreach (Coroutine c in Engine.routines.Where(c => c.owner == this)) c.stopped = true;
-        }
     }
 
     public class Camera : Behaviour
@@ -204,8 +194,6 @@ namespace UnityEngine
 
         public Transform parent { get { return m_Parent; } set { SetParent(value); } }
         public Transform root { get { return m_Parent == null ? this : m_Parent.root; } }
-        public int childCount { get { return children.Count; } }
-        public Transform GetChild(int index) { return children[index]; }
         public Quaternion rotation { get { return m_Rotation; } set { m_Rotation = value; } }
         public Vector3 forward { get { return m_Rotation * new Vector3(0, 0, 1); } }
 
@@ -223,12 +211,6 @@ namespace UnityEngine
             List<Transform> list = m_Parent != null ? m_Parent.children : null;
             if (list != null) { list.Remove(this); list.Add(this); }
             else { Engine.roots.Remove(gameObject); Engine.roots.Add(gameObject); }
-        }
-
-        public Transform Find(string n)
-        {
-            foreach (Transform t in children) if (t.name == n) return t;
-            return null;
         }
 
         public void Rotate(Vector3 axis, float angle)
@@ -256,7 +238,6 @@ namespace UnityEngine
     {
         public float x, y, z;
         public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
-        public static Vector3 zero { get { return new Vector3(0, 0, 0); } }
         public float magnitude { get { return (float)Math.Sqrt(x * x + y * y + z * z); } }
         public static Vector3 operator +(Vector3 a, Vector3 b) { return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z); }
         public static Vector3 operator -(Vector3 a, Vector3 b) { return new Vector3(a.x - b.x, a.y - b.y, a.z - b.z); }
@@ -304,7 +285,6 @@ namespace UnityEngine
 
     public static class Mathf
     {
-        public static float Abs(float f) { return Math.Abs(f); }
         public static float Clamp(float v, float min, float max) { return v < min ? min : v > max ? max : v; }
         public static float MoveTowards(float current, float target, float maxDelta)
         {
@@ -316,14 +296,11 @@ namespace UnityEngine
     public static class Time
     {
         public static float deltaTime { get; internal set; }
-        public static float time { get; internal set; }
-        public static int frameCount { get; internal set; }
     }
 
     public static class Debug
     {
         public static void Log(object message) { Write(message, LogType.Log); }
-        public static void LogWarning(object message) { Write(message, LogType.Warning); }
         public static void LogError(object message) { Write(message, LogType.Error); }
         public static void LogException(Exception e) { Write(e, LogType.Exception); }
 
@@ -342,9 +319,7 @@ namespace UnityEngine
         public static event Action quitting;
         public static string persistentDataPath { get; internal set; }
         public static string streamingAssetsPath { get; internal set; }
-        public static string dataPath { get; internal set; }
         public static RuntimePlatform platform { get { return RuntimePlatform.WindowsPlayer; } }
-        public static bool isPlaying { get { return true; } }
         internal static bool quitRequested;
 
         public static void Quit()
@@ -471,8 +446,6 @@ namespace UnityEngine
         internal static void Frame(float dt)
         {
             Time.deltaTime = dt;
-            Time.time += dt;
-            Time.frameCount++;
             List<MonoBehaviour> live = Live().Where(g => g.activeInHierarchy).SelectMany(g => g.components.OfType<MonoBehaviour>()).ToList();
             foreach (MonoBehaviour mb in live)
             {

@@ -19,7 +19,6 @@ namespace UnityEngine
             Directory.CreateDirectory(persistentDataPath);
             Application.persistentDataPath = persistentDataPath;
             Application.streamingAssetsPath = streamingAssetsPath;
-            Application.dataPath = Path.GetDirectoryName(resourcesPath);
             Resources.root = resourcesPath;
         }
 

@@ -11,8 +11,6 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction> calls = new List<UnityAction>();
         public void AddListener(UnityAction call) { calls.Add(call); }
-        public void RemoveListener(UnityAction call) { calls.Remove(call); }
-        public void RemoveAllListeners() { calls.Clear(); }
         public void Invoke() { foreach (UnityAction a in calls.ToArray()) a(); }
     }
 
@@ -20,7 +18,6 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction<T0>> calls = new List<UnityAction<T0>>();
         public void AddListener(UnityAction<T0> call) { calls.Add(call); }
-        public void RemoveListener(UnityAction<T0> call) { calls.Remove(call); }
         public void Invoke(T0 arg0) { foreach (UnityAction<T0> a in calls.ToArray()) a(arg0); }
     }
 }
@@ -73,7 +70,6 @@ namespace UnityEngine.UI
         public Sprite highlightedSprite;
         public Sprite pressedSprite;
         public Sprite disabledSprite;
-        public Sprite selectedSprite;
     }
 
     public class Selectable : Behaviour
@@ -141,9 +137,6 @@ namespace UnityEngine.UI
         public class OptionData
         {
             public string text;
-            public Sprite image;
-            public OptionData() { }
-            public OptionData(string text) { this.text = text; }
         }
 
         public class DropdownEvent : UnityEvent<int> { }

@@ -22,7 +22,6 @@ namespace XLua
     {
         internal Table table;
         internal LuaTable(Table t) { table = t; }
-        public object Get(string key) { return table.Get(key).ToObject(); }
     }
 
     public class LuaEnv : IDisposable
@@ -39,8 +38,6 @@ namespace XLua
             script.Options.DebugPrint = s => UnityEngine.Debug.Log("LUA: " + s);
             script.Options.ScriptLoader = new Loader(this);
         }
-
-        public LuaTable Global { get { return new LuaTable(script.Globals); } }
 
         public void AddLoader(CustomLoader loader) { loaders.Add(loader); }
 
