@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -150,8 +151,7 @@ public class HallTests
         Install("美术启蒙");
         string launched = Library("art/launched.txt");
         Player.Do("click 美术启蒙");
-        Assert.True(Player.Until(() => File.Exists(launched)));
-        Assert.Equal("ArtClass.exe PeldaZaOpen", File.ReadAllLines(launched)[0]);
+        Assert.True(Player.Until(() => File.Exists(launched) && File.ReadAllText(launched) == "ArtClass.exe PeldaZaOpen" + Environment.NewLine));
 
         Directory.Delete(Library("art"), true);
         Player.Do("click 美术启蒙");
