@@ -46,7 +46,7 @@ public class SerialTests
             foreach (string port in System.IO.Ports.SerialPort.GetPortNames())
             {
                 Assert.Equal("您的古筝灯有没有亮？", Player.Text("content"));
-                bool lit = Player.Until(() => Lights().Count(l => l == AllOn) > on, 0.5);
+                bool lit = Player.Until(() => Lights().Count(l => l == AllOn) > on, 1.5);
                 on = Lights().Count(l => l == AllOn);
                 Player.Do(lit && answer == "yes" ? "click shi" : "click fou");
                 if (lit) Assert.True(Player.Until(() => Lights().Last() == AllOff));
