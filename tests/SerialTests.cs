@@ -94,7 +94,6 @@ public class SerialTests
             Assert.Equal("测试server 是否可以发送数据给client ", Encoding.UTF8.GetString(buffer, 0, s.Read(buffer, 0, buffer.Length)));
             Assert.True(Player.Until(() => Lights().Length > 0 && Lights().Last().EndsWith("0a 0a ff")));
         }
-        Camera.main.GetComponent<ComPort>();
         Assert.Equal(new byte[] { 0xFF, 0x0A, 0x01 }, Camera.main.GetComponent<ComPort>().GetByteArray("ff0a1"));
     }
 }

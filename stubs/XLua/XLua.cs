@@ -9,7 +9,7 @@ using MoonSharp.Interpreter.Loaders;
 namespace XLua
 {
     [Flags]
-    public enum HotfixFlag { Stateless = 0, Stateful = 1, ValueTypeBoxing = 2, IgnoreProperty = 4, IgnoreNotPublic = 8, Inline = 16, IntKey = 32 }
+    public enum HotfixFlag { Stateless = 0, Stateful = 1 }
 
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct)]
     public class HotfixAttribute : Attribute
