@@ -39,8 +39,10 @@ public class BrowserTests
         Assert.Null(Player.Find("U3DView"));
         Player.Do("click 课程中心");
         Assert.NotNull(Player.Find("U3DView"));
+        Assert.Equal("课程中心", EventSystem.current.currentSelectedGameObject.name);
         Player.Do("click 班级相册");
         Assert.Null(Player.Find("U3DView"));
+        Assert.Equal("班级相册", EventSystem.current.currentSelectedGameObject.name);
         Assert.Equal(Pages + "album.html?account=13833330002", Page().Url);
         Player.Do("click APP下载");
         Assert.Equal(Pages + "apps.html", Page().Url);

@@ -92,6 +92,7 @@ namespace UnityEngine.UI
         public void OnPointerClick(PointerEventData eventData)
         {
             if (!IsInteractable()) return;
+            Select();
             onClick.Invoke();
         }
     }
