@@ -40,6 +40,7 @@ namespace UnityEngine
             while (watch.Elapsed.TotalSeconds < seconds && !QuitRequested)
             {
                 Thread.Sleep((int)(FrameTime * 1000));
+                System.Windows.Forms.Application.DoEvents();
                 double now = watch.Elapsed.TotalSeconds;
                 Step((float)(now - last));
                 last = now;
