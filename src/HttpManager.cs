@@ -249,7 +249,7 @@ public class HttpManager : MonoBase
                     SoftDataManager.GetInstance.SoftPower.Add(result.pdList[i].TYPE_FLAG);
                 }
             }
-            SoftDataManager.GetInstance.CreateFile(Application.persistentDataPath + "/", "power.txt", http_result);
+            SoftDataManager.GetInstance.CreateFile(Application.persistentDataPath + "/", "power.txt", http_result, true);
             if (result.PC_PIC != null)
             {
                 UrlToIamge(result.PC_PIC);

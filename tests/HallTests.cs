@@ -39,6 +39,8 @@ public class HallTests
         Player.LogIn("13822220001");
         Assert.Equal("测试园0001", Player.Text("RegistName"));
         Assert.Contains("\"OPEN_STATUS\":\"1\"", File.ReadAllText(Player.File("power.txt")));
+        standIns.Account("13822220001", string.Empty, "101", "102");
+        Player.LogIn("13822220001", Player.Data);
 
         foreach (bool withPower in new[] { true, false })
         {
@@ -58,6 +60,7 @@ public class HallTests
                 Assert.Equal("测试园0001(离线)", Player.Text("RegistName"));
                 OpenCourses();
                 Assert.Equal("未下载", Tile("美术启蒙").power.text);
+                Assert.Equal("未下载", Tile("古筝课堂").power.text);
             }
             else
             {
