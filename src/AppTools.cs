@@ -7,7 +7,7 @@ using System.Xml;
 using UnityEngine;
 
 /// <summary>
-/// 服务器地址、密钥与邮件服务器来自 StreamingAssets/settings.txt（每行 名称=值）
+/// 服务器地址、密钥与邮件服务器及其密码来自 StreamingAssets/settings.txt（每行 名称=值）
 /// </summary>
 public static class AppTools
 {
@@ -17,6 +17,7 @@ public static class AppTools
     public static string HttpAddress { get { return Setting("HttpAddress"); } }
     public static string MailHost { get { return Setting("MailHost"); } }
     public static int MailPort { get { return int.Parse(Setting("MailPort")); } }
+    public static string MailPassword { get { return Setting("MailPassword"); } }
 
     static string Setting(string name)
     {

@@ -22,7 +22,7 @@ public class EmaiManager
     public void SendEmail(string title, string content, string UnityPath = "")
     {
         //请求一个MailMessage对象
-        MailMessage myMail = new MailMessage();
+        using MailMessage myMail = new MailMessage();
         //发件人地址
         myMail.From = new MailAddress("sender@mail.example");
         myMail.To.Add("receiver@mail.example");
@@ -37,11 +37,11 @@ public class EmaiManager
         }
 
         // 实例化一个Smtp客户端
-        SmtpClient smtp = new SmtpClient(AppTools.MailHost);
+        using SmtpClient smtp = new SmtpClient(AppTools.MailHost);
 
         //邮件服务器和端口  
         smtp.Port = AppTools.MailPort;
-        smtp.Credentials = new System.Net.NetworkCredential("sender@mail.example", "<SMTP_PASSWORD>");
+        smtp.Credentials = new System.Net.NetworkCredential("sender@mail.example", AppTools.MailPassword);
         smtp.EnableSsl = true;
 
         ServicePointManager.ServerCertificateValidationCallback =

@@ -189,6 +189,7 @@ public class LoginManager : MonoBase
 		{
 			returntxt = _www.text;
 		}
+		_www.Dispose();
 		if (bz == "login")
 		{
 			Checking();

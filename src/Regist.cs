@@ -87,7 +87,7 @@ public class Regist : MonoBase
 		param.Append("&&ACCOUNT=" + zhanghao.text);
 		content = string.Empty; result = string.Empty;
 		content = AppTools.HTTPS(uri, param.ToString(),string.Empty);
-		if (content == "-1")
+		if (content == "-1" || string.IsNullOrEmpty(content))
 		{
 			Debug.Log("网络连接错误！");
 			tishi("网络连接错误！");
@@ -140,6 +140,11 @@ public class Regist : MonoBase
 			content = string.Empty; result = string.Empty;
 			uri = AppTools.HttpAddress + "project/pc/registerMember.do";
 			content = AppTools.HTTPS(uri, param2.ToString(),string.Empty);
+			if (content == "-1" || string.IsNullOrEmpty(content))
+			{
+				tishi("网络连接错误！");
+				return;
+			}
 			PcJson registerjson = JsonUtility.FromJson<PcJson>(content);
 			result = registerjson.result;
 			if (result == "01")
@@ -172,6 +177,11 @@ public class Regist : MonoBase
 				Debug.Log("key值不合法！");
 			}
 			tishi("网络连接错误，请重启软件！");
+		}
+		else
+		{
+			tishi("网络连接错误！");
+			return;
 		}
 		LoginManager.GetInstance.Members["registload"].SetActive(false);
 	}
@@ -245,6 +255,11 @@ public class Regist : MonoBase
 		catch (System.Exception ex)
 		{
 			Debug.Log("注册请求手机号验证码是否正确" + ex.Message);
+			code = string.Empty;
+			posttime = 0;
+			LoginManager.GetInstance.Members["posttime"].SetActive(false);
+			LoginManager.GetInstance.Members["postcode"].SetActive(true);
+			tishi("验证码发送失败，请重试！");
 		}
 		finally
 		{

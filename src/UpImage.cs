@@ -84,8 +84,9 @@ public class UpImage : MonoBase
             sprite = Sprite.Create(img, new Rect(0, 0, img.width, img.height), new Vector2(0.5f, 0.5f));
             //复制到头像路径下
             this.headimage.sprite = sprite;
-            // Backslashes are normalised first so Windows paths split on '/' as well.
-            url=url.Replace(@"\","/");
+            // Backslashes are normalised first so Windows paths split on '/' as well, and a query
+            // string is not part of the file name.
+            url=url.Replace(@"\","/").Split('?')[0];
             string[] url1 = url.Split('/');
             string path = DataPath + "/Head/" + url1[url1.Length - 1];
             byte[] bytes=img.EncodeToPNG();
@@ -175,11 +176,11 @@ public class UpImage : MonoBase
         yield return www;
         if(www.error != null)
         {
+            UIManager.GetInstance.Notices("网络错误，请重试！");
         }
         else
         {
-            // The server replies with a status code; replies other than 01 to 05, and transport
-            // errors, show no notice.
+            // The server replies with a status code; replies other than 01 to 05 show no notice.
             if(www.text == "01")
             {
                 UIManager.GetInstance.Notices("上传成功！");

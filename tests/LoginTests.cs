@@ -1,6 +1,9 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Text;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using LitJson;
 using UnityEngine;
@@ -109,6 +112,43 @@ public class LoginTests
         Assert.Equal("32", (string)account["PROVINCE"]);
         Assert.Equal("3205", (string)account["CITY"]);
         Assert.Equal("320508", (string)account["DISTRICT"]);
+    }
+
+    [Fact]
+    public void ARegisterRequestThatFailsShowsTheErrorAndEnablesRegisterAgain()
+    {
+        Player.Start();
+        Player.Until(() => Player.Find("RegistPanle") == null);
+        Player.Do("click registbtn_open");
+        Player.Do("pick sheng 2");
+        Player.Do("pick shi 2");
+        Player.Do("type zhanghao 13911110005");
+        Player.Do("type jigou 小太阳幼儿园");
+        Player.Do("type dizhi 人民路5号");
+        Player.Do("click postcode");
+        Player.Do("type yanzhengma " + (string)JsonMapper.ToObject(File.ReadAllText(standIns.ServerFile("codes.json")))["13911110005"]);
+        using (HttpListener server = new HttpListener())
+        {
+            // Answers the account check, then fails the register request.
+            server.Prefixes.Add("http://127.0.0.1:8097/");
+            server.Start();
+            Task.Run(() =>
+            {
+                for (int i = 0; i < 2; i++)
+                {
+                    HttpListenerContext c = server.GetContext();
+                    byte[] body = Encoding.UTF8.GetBytes("{\"result\":\"01\"}");
+                    if (c.Request.Url.AbsolutePath.EndsWith("hasAccount.do")) c.Response.OutputStream.Write(body, 0, body.Length);
+                    else c.Response.StatusCode = 500;
+                    c.Response.Close();
+                }
+            });
+            using (new ServerDown("http://127.0.0.1:8097/"))
+                Player.Do("click registbtn");
+        }
+        Assert.Equal("网络连接错误！", Player.Text("tishi"));
+        Assert.True(Player.Find("registbtn").GetComponent<UnityEngine.UI.Button>().enabled);
+        Assert.Null(Player.Find("registload"));
     }
 
     [Fact]
