@@ -52,7 +52,7 @@ public class GUIAni : MonoBehaviour
             if (i==anisprite.Length)
             {
                 i = 0;
-                
+                time = 0;
             }
             else
             {

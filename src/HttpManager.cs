@@ -37,6 +37,8 @@ public class HttpManager : MonoBase
     public void DownLoad(string url, string savePath, string softname, string unzippath, Action<float, string> act)
     {
         isStop = false;
+        progress = 0;
+        isDone = false;
         thread = new Thread(() =>
         {
             if (!Directory.Exists(savePath))
@@ -88,7 +90,7 @@ public class HttpManager : MonoBase
                 stream.Close();
                 stream.Dispose();
             }
-            else
+            else if (length > 0)
             {
                 progress = 1;
             }
@@ -185,8 +187,15 @@ public class HttpManager : MonoBase
     {
         HttpWebRequest req = WebRequest.Create(url) as HttpWebRequest;
         req.Method = "HEAD";
-        HttpWebResponse rsp = req.GetResponse() as HttpWebResponse;
-        return rsp.ContentLength;
+        try
+        {
+            using (HttpWebResponse rsp = req.GetResponse() as HttpWebResponse)
+                return rsp.ContentLength;
+        }
+        catch (WebException)
+        {
+            return -1;
+        }
     }
 
     public void Close()
@@ -208,7 +217,10 @@ public class HttpManager : MonoBase
         int[] ind = new int[1];
         wzData = File.ReadAllBytes(strZipPath);
         rc = lzip.decompress_File(null, strUnZipPath + "/", len, wzData, ind);
-        UIManager.GetInstance.ProgressSlider(100, softname);
+        if (rc == 1)
+        {
+            UIManager.GetInstance.ProgressSlider(100, softname);
+        }
     }
 
     public void FileToTxt(string path)

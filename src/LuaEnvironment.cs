@@ -14,6 +14,7 @@ public class LuaEnvironment : MonoBehaviour
     private string luapath;
     public float progress { get; private set; }
     private bool isStop;
+    private bool isDone;
     private Thread thread;
 
     void Awake()
@@ -22,7 +23,8 @@ public class LuaEnvironment : MonoBehaviour
         if (File.Exists(Application.persistentDataPath + "/Lua/mylua.lua"))
         {
             FileInfo fi = new FileInfo(Application.persistentDataPath + "/Lua/mylua.lua");
-            if (fi.Length != GetLength(AppTools.HttpAddress + "/resloadFile/softVersion/mylua.lua"))
+            long length = GetLength(AppTools.HttpAddress + "/resloadFile/softVersion/mylua.lua");
+            if (length > 0 && fi.Length != length)
             {
                 DeleteFile(Application.persistentDataPath + "/Lua/", "/mylua.lua");
                 DownLoad(AppTools.HttpAddress + "/resloadFile/softVersion/mylua.lua", Application.persistentDataPath + "/Lua/", "mylua.lua");
@@ -37,7 +39,19 @@ public class LuaEnvironment : MonoBehaviour
 
         luaenv.AddLoader(dd);
 
-        luaenv.DoString("require 'mylua'", "chunk", null);
+        if (thread == null)
+        {
+            luaenv.DoString("require 'mylua'", "chunk", null);
+        }
+    }
+
+    void Update()
+    {
+        if (isDone)
+        {
+            isDone = false;
+            luaenv.DoString("require 'mylua'", "chunk", null);
+        }
     }
 
     void OnDestroy()
@@ -118,7 +132,7 @@ public class LuaEnvironment : MonoBehaviour
 
             if (progress >= 1)
             {
-                luaenv.DoString("require 'mylua'", "chunk", null);
+                isDone = true;
             }
         });
         thread.IsBackground = true;
@@ -129,8 +143,15 @@ public class LuaEnvironment : MonoBehaviour
     {
         HttpWebRequest req = WebRequest.Create(url) as HttpWebRequest;
         req.Method = "HEAD";
-        HttpWebResponse rsp = req.GetResponse() as HttpWebResponse;
-        return rsp.ContentLength;
+        try
+        {
+            using (HttpWebResponse rsp = req.GetResponse() as HttpWebResponse)
+                return rsp.ContentLength;
+        }
+        catch (WebException)
+        {
+            return -1;
+        }
     }
 
     public void Close()

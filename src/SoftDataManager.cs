@@ -113,7 +113,7 @@ public class SoftDataManager
             {
                 FileInfo info = new FileInfo(path);
 
-                if (info.Length != length)
+                if (length > 0 && info.Length != length)
                 {
                     redown(softname, 2);
                     return;
@@ -138,7 +138,7 @@ public class SoftDataManager
         }
         else if (Application.platform == RuntimePlatform.Android||Application.platform == RuntimePlatform.IPhonePlayer)
         {
-            dir = new DirectoryInfo(Application.persistentDataPath + "/" + path2);
+            dir = new DirectoryInfo(Application.persistentDataPath + "/" + SoftDataList[softname].installpath);
         }
         string p = Findexe(dir, path2, softname);
         if (p != string.Empty)
@@ -187,7 +187,9 @@ public class SoftDataManager
 
     public void OpenExe(string softexepath)
     {
-        Process process = Process.Start(softexepath, openstring);
+        using (Process process = Process.Start(softexepath, openstring))
+        {
+        }
     }
 
     public void RepairFile(string softname)

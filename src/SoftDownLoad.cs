@@ -79,7 +79,7 @@ public class SoftDownLoad : MonoBase, IPointerClickHandler {
             // This guard keeps a course from being recorded twice in softpath and Download.txt.
             if (!SoftDataManager.GetInstance.softpath.ContainsKey(this.transform.name))
             {
-                SoftDataManager.GetInstance.softpath.Add(this.transform.name, SoftDataManager.GetInstance.SoftDataList[this.transform.name].savepath);
+                SoftDataManager.GetInstance.softpath.Add(this.transform.name, SoftDataManager.GetInstance.SoftDataList[this.transform.name].installpath);
                 SoftDataManager.GetInstance.CreateFile(Application.persistentDataPath, "Download.txt", this.transform.name + "*" + SoftDataManager.GetInstance.SoftDataList[this.transform.name].installpath, false);
                 // GZ_JG courses also show the gzts panel.
                 if (SoftDataManager.GetInstance.SoftDataList[this.transform.name].softflag== "GZ_JG")

@@ -41,6 +41,8 @@ public class HallTests
         Assert.Contains("\"OPEN_STATUS\":\"1\"", File.ReadAllText(Player.File("power.txt")));
         standIns.Account("13822220001", string.Empty, "101", "102");
         Player.LogIn("13822220001", Player.Data);
+        OpenCourses();
+        Install("美术启蒙");
 
         foreach (bool withPower in new[] { true, false })
         {
@@ -59,8 +61,18 @@ public class HallTests
                 Assert.Equal("您当前处于离线状态，部分功能不可用！", Player.Text("notices_text"));
                 Assert.Equal("测试园0001(离线)", Player.Text("RegistName"));
                 OpenCourses();
-                Assert.Equal("未下载", Tile("美术启蒙").power.text);
+                Assert.True(Installed("美术启蒙"));
                 Assert.Equal("未下载", Tile("古筝课堂").power.text);
+                standIns.BackEnd.Stop();
+                try
+                {
+                    Player.Do("click 美术启蒙");
+                    Assert.True(Player.Until(() => File.Exists(Library("art/launched.txt"))));
+                }
+                finally
+                {
+                    standIns.BackEnd.Start();
+                }
             }
             else
             {

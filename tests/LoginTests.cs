@@ -192,6 +192,7 @@ public class LoginTests
     {
         Player.Start();
         Assert.True(Player.Until(() => Player.Logged("LUA: mylua 已运行: 3+5=8")));
+        Assert.False(Player.Logged("Exception"));
         string lua = Player.File("Lua/mylua.lua");
         long size = new FileInfo(standIns.ServerFile("files/resloadFile/softVersion/mylua.lua")).Length;
         Assert.Equal(size, new FileInfo(lua).Length);
@@ -200,6 +201,11 @@ public class LoginTests
         Assert.True(Player.Until(() => Player.Logged("LUA: mylua 已运行: 3+5=8")));
         Assert.False(Player.Logged("LUA: old"));
         Assert.Equal(size, new FileInfo(lua).Length);
+        using (new ServerDown())
+        {
+            Player.Start(Player.Data);
+            Assert.True(Player.Until(() => Player.Logged("LUA: mylua 已运行: 3+5=8")));
+        }
     }
 
     [Fact]

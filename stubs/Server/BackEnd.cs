@@ -47,7 +47,7 @@ public class BackEnd
         t.Start();
     }
 
-    public void Stop() { listener.Close(); }
+    public void Stop() { listener.Stop(); }
 
     /// <summary>A new data folder gets the seed data, the course packages and the bundle.</summary>
     void Seed()
