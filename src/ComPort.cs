@@ -104,10 +104,19 @@ public class ComPort : MonoBehaviour {
             }
             catch (Exception)
             {
-                // A failed Open is retried once after Close; if it fails again, the exception
-                // leaves this method.
+                // A failed Open is retried once after Close; if it fails again, the next port is
+                // tried.
                 sp.Close();
-                sp.Open();
+                try
+                {
+                    sp.Open();
+                }
+                catch (Exception)
+                {
+                    sp = null;
+                    DebugCom(++this.i);
+                    return;
+                }
             }
             if (sp.IsOpen)
             {

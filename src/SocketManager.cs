@@ -85,8 +85,11 @@ public class SocketManager : MonoBehaviour {
             string remoteEndPoint = connection.RemoteEndPoint.ToString();
             tmpstr = "成功与" + remoteEndPoint + "客户端建立连接！\n";
 
-            // Keyed by remote endpoint; the dictionary is shared across threads without a lock.
-            clientConnectionItems.Add(remoteEndPoint, connection);
+            // Keyed by remote endpoint; the dictionary is shared across threads under a lock.
+            lock (clientConnectionItems)
+            {
+                clientConnectionItems.Add(remoteEndPoint, connection);
+            }
 
             // Each client gets its own background thread, and only the latest thread is kept in
             // thread.
@@ -107,6 +110,10 @@ public class SocketManager : MonoBehaviour {
             try
             {
                 int n = socketServer.Receive(buffer);//接受客户端的数据
+                if (n == 0)
+                {
+                    throw new SocketException((int)SocketError.Disconnecting);
+                }
                 // Each Receive is handled as one complete command, so a command split across
                 // packets goes to the port in parts.
                 string str = Encoding.UTF8.GetString(buffer, 0, n);
@@ -119,7 +126,10 @@ public class SocketManager : MonoBehaviour {
             catch (Exception ex)
             {
                 // Any receive or send failure drops the client and ends its thread.
-                clientConnectionItems.Remove(socketServer.RemoteEndPoint.ToString());
+                lock (clientConnectionItems)
+                {
+                    clientConnectionItems.Remove(socketServer.RemoteEndPoint.ToString());
+                }
                 tmpstr = "客户端" + socketServer.RemoteEndPoint + "已经中断连接" + '\n' + ex.Message + "\n";
                 socketServer.Close();
                 break;

@@ -37,13 +37,15 @@ public class SerialTests
     public void DetectionLightsEachPortAndSavesTheOneThatLit()
     {
         HallWithZitherCourse("13855550001");
+        // A listed port that can't be opened is passed over.
+        File.WriteAllText("/dev/ttyUSB7", string.Empty);
         foreach (string answer in new[] { "none", "past", "yes" })
         {
             Player.Do("click 古筝课堂");
             Assert.Equal("没有检测到正确的端口，是否调试古筝", Player.Text("content"));
             int on = Lights().Count(l => l == AllOn);
             Player.Do("click shi");
-            foreach (string port in System.IO.Ports.SerialPort.GetPortNames())
+            foreach (string port in System.IO.Ports.SerialPort.GetPortNames().Where(p => p != "/dev/ttyUSB7"))
             {
                 Assert.Equal("您的古筝灯有没有亮？", Player.Text("content"));
                 bool lit = Player.Until(() => Lights().Count(l => l == AllOn) > on, 1.5);
@@ -56,6 +58,7 @@ public class SerialTests
             {
                 Assert.Equal("/dev/ttyUSB0", File.ReadAllLines(Player.File("com.txt")).Last());
                 Assert.True(Player.Until(() => File.Exists(Launched())));
+                File.Delete("/dev/ttyUSB7");
                 break;
             }
             Assert.Equal("古筝没有连接，是否进入课程？", Player.Text("content"));
@@ -93,6 +96,8 @@ public class SerialTests
             s.Write(frame, 0, frame.Length);
             Assert.Equal("测试server 是否可以发送数据给client ", Encoding.UTF8.GetString(buffer, 0, s.Read(buffer, 0, buffer.Length)));
             Assert.True(Player.Until(() => Lights().Length > 0 && Lights().Last().EndsWith("0a 0a ff")));
+            client.Client.Shutdown(SocketShutdown.Send);
+            Assert.Equal(0, s.Read(buffer, 0, buffer.Length));
         }
         Assert.Equal(new byte[] { 0xFF, 0x0A, 0x01 }, Camera.main.GetComponent<ComPort>().GetByteArray("ff0a1"));
     }
