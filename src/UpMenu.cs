@@ -67,10 +67,10 @@ public class UpMenu : MonoBase {
             CurentView = lastview;
             if (lastview != string.Empty)
             {
-                // btnname is only set by SetViewHistory, so the class-album account query is added
-                // to every back step after opening that page, and only on back, not forward or
-                // refresh.
-                if(btnname == "班级相册")
+                // Going back to the class album page adds its account query, as opening it does;
+                // forward and refresh load the stored url as it is.
+                H5Data album;
+                if(H5Manager.GetInstance.H5DataDic.TryGetValue("班级相册", out album) && lastview == album.url)
                 {
                     lastview = lastview + "?account=" + UIManager.GetInstance.dontdate.account;
                 }

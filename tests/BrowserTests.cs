@@ -59,7 +59,7 @@ public class BrowserTests
         Assert.True(Enabled("last"));
         Assert.False(Enabled("next"));
         Player.Do("click last");
-        Assert.Equal(Pages + "album.html", Page().Url);
+        Assert.Equal(Pages + "album.html?account=13833330003", Page().Url);
         Assert.True(Enabled("next"));
         Player.Do("click last");
         Assert.Equal(Pages + "index.html", Page().Url);
