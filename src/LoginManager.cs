@@ -82,15 +82,15 @@ public class LoginManager : MonoBase
 		usename = Members["usename"].GetComponent<Text>();
 		mac = GetMacAddress();
 		Members["Mac"].GetComponent<MacScript>().mac.text = mac;
-		Members["Mac"].gameObject.SetActive(value: false);
+		Members["Mac"].gameObject.SetActive(false);
 		if (File.Exists(Application.persistentDataPath + "/account.txt"))
 		{
 			List<string> list = LoadFile(Application.persistentDataPath + "/", "account.txt");
 			if (list.Count > 0)
 			{
-				string[] array = list[0].Split('|');
-				lastaccount = array[0];
-				lastjigou = array[1];
+				string[] info = list[0].Split('|');
+				lastaccount = info[0];
+				lastjigou = info[1];
 				acount.transform.parent.GetComponent<InputField>().text = lastaccount;
 			}
 		}
@@ -100,75 +100,75 @@ public class LoginManager : MonoBase
 	{
 		if (string.IsNullOrEmpty(acount.text))
 		{
-			notices.gameObject.SetActive(value: true);
+			notices.gameObject.SetActive(true);
 			notices.text = "请输入账号！";
 			return;
 		}
 		returntxt = string.Empty;
-		WWWForm wWWForm = new WWWForm();
+		WWWForm form = new WWWForm();
 		string url = AppTools.HttpAddress + "project/pc/loginMember.do";
-		wWWForm.AddField("ACCOUNT", acount.text);
-		wWWForm.AddField("HARDNUM", mac);
-		wWWForm.AddField("FKEY", AppTools.getKey());
-		HttpResoultPost(url, wWWForm, "login");
-		Members["status_login"].SetActive(value: false);
-		Members["status_loading"].SetActive(value: true);
+		form.AddField("ACCOUNT", acount.text);
+		form.AddField("HARDNUM", mac);
+		form.AddField("FKEY", AppTools.getKey());
+		HttpResoultPost(url, form, "login");
+		Members["status_login"].SetActive(false);
+		Members["status_loading"].SetActive(true);
 		ischecking = true;
 		usename.text = "正在登录...";
 	}
 
 	private void Checking()
 	{
-		Members["status_loading"].SetActive(value: false);
+		Members["status_loading"].SetActive(false);
 		if (returntxt == "wrong" || returntxt == string.Empty)
 		{
-			notices.gameObject.SetActive(value: true);
+			notices.gameObject.SetActive(true);
 			notices.text = "网络错误，请检查网络连接。";
-			Members["status_login"].SetActive(value: true);
-			Members["status_loading"].SetActive(value: false);
+			Members["status_login"].SetActive(true);
+			Members["status_loading"].SetActive(false);
 			return;
 		}
 		PcJson pcJson = JsonUtility.FromJson<PcJson>(returntxt);
-		string rERROR = pcJson.result;
+		string result = pcJson.result;
 		string name = pcJson.NAME;
-		if (rERROR == "01")
+		if (result == "01")
 		{
 			usename.text = name;
 			Members["useacount"].GetComponent<Text>().text = acount.text;
-			DontDestoryData component = Members["DontDestory"].GetComponent<DontDestoryData>();
-			component.jigouname = name;
-			component.account = acount.text;
-			string info = component.account + "|" + component.jigouname;
+			DontDestoryData dd = Members["DontDestory"].GetComponent<DontDestoryData>();
+			dd.jigouname = name;
+			dd.account = acount.text;
+			string info = dd.account + "|" + dd.jigouname;
 			CreateFile(Application.persistentDataPath + "/", "account.txt", info);
 			StartCoroutine(LoadPass(1));
 		}
-		else if (rERROR == "02")
+		else if (result == "02")
 		{
-			notices.gameObject.SetActive(value: true);
+			notices.gameObject.SetActive(true);
 			notices.text = "账号和硬盘号不符，请联系在线客服。";
-			Members["status_login"].SetActive(value: true);
-			Members["status_loading"].SetActive(value: false);
+			Members["status_login"].SetActive(true);
+			Members["status_loading"].SetActive(false);
 		}
-		else if (rERROR == "03")
+		else if (result == "03")
 		{
-			notices.gameObject.SetActive(value: true);
+			notices.gameObject.SetActive(true);
 			notices.text = "账号不存在，请注册账号！";
-			Members["status_login"].SetActive(value: true);
-			Members["status_loading"].SetActive(value: false);
+			Members["status_login"].SetActive(true);
+			Members["status_loading"].SetActive(false);
 		}
-		else if (rERROR == "04")
+		else if (result == "04")
 		{
-			notices.gameObject.SetActive(value: true);
+			notices.gameObject.SetActive(true);
 			notices.text = "网络错误，请重试！。";
-			Members["status_login"].SetActive(value: true);
-			Members["status_loading"].SetActive(value: false);
+			Members["status_login"].SetActive(true);
+			Members["status_loading"].SetActive(false);
 		}
 		else
 		{
-			notices.gameObject.SetActive(value: true);
+			notices.gameObject.SetActive(true);
 			notices.text = "网络错误，请重试！。";
-			Members["status_login"].SetActive(value: true);
-			Members["status_loading"].SetActive(value: false);
+			Members["status_login"].SetActive(true);
+			Members["status_loading"].SetActive(false);
 		}
 	}
 
@@ -207,7 +207,7 @@ public class LoginManager : MonoBase
 			{
 				_progress = 1f;
 			}
-			Members["status_loading"].SetActive(value: true);
+			Members["status_loading"].SetActive(true);
 			Members["loadtitle"].GetComponent<Text>().text = "登录成功，正在加载:" + (int)(_progress * 100f) + "%";
 			yield return null;
 		}
@@ -221,16 +221,16 @@ public class LoginManager : MonoBase
 
 	public void RegistPanle()
 	{
-		Members["login"].SetActive(value: false);
-		Members["RegistPanle"].SetActive(value: true);
-		Members["regist_return"].SetActive(value: true);
+		Members["login"].SetActive(false);
+		Members["RegistPanle"].SetActive(true);
+		Members["regist_return"].SetActive(true);
 	}
 
 	public void CloseRegistPanle()
 	{
-		Members["RegistPanle"].SetActive(value: false);
-		Members["login"].SetActive(value: true);
-		Members["regist_return"].SetActive(value: false);
+		Members["RegistPanle"].SetActive(false);
+		Members["login"].SetActive(true);
+		Members["regist_return"].SetActive(false);
 	}
 
 	public void RegistMember(string name, GameObject g)
@@ -248,17 +248,14 @@ public class LoginManager : MonoBase
 
 	public string GetMacAddress()
 	{
-		string text = string.Empty;
-		NetworkInterface[] allNetworkInterfaces = NetworkInterface.GetAllNetworkInterfaces();
-		NetworkInterface[] array = allNetworkInterfaces;
-		foreach (NetworkInterface networkInterface in array)
+		string address = string.Empty;
+		foreach (NetworkInterface networkInterface in NetworkInterface.GetAllNetworkInterfaces())
 		{
 			if (networkInterface.NetworkInterfaceType == NetworkInterfaceType.Loopback)
 			{
 				continue;
 			}
-			PhysicalAddress physicalAddress = networkInterface.GetPhysicalAddress();
-			byte[] addressBytes = physicalAddress.GetAddressBytes();
+			byte[] addressBytes = networkInterface.GetPhysicalAddress().GetAddressBytes();
 			StringBuilder stringBuilder = new StringBuilder();
 			for (int j = 0; j < addressBytes.Length; j++)
 			{
@@ -268,10 +265,10 @@ public class LoginManager : MonoBase
 					stringBuilder.Append("-");
 				}
 			}
-			text = stringBuilder.ToString();
+			address = stringBuilder.ToString();
 			break;
 		}
-		return text;
+		return address;
 	}
 
 	public void CreateFile(string path, string name, string info)
