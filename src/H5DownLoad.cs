@@ -15,10 +15,7 @@ public class H5DownLoad : MonoBehaviour
         string fkey = AppTools.getKey();
         StringBuilder send = new StringBuilder();
         send.Append("FKEY=" + fkey);
-        string sendJson = string.Empty;
-        string result = string.Empty;
-
-        sendJson = AppTools.HTTPS(url, send.ToString(), string.Empty);
+        string sendJson = AppTools.HTTPS(url, send.ToString(), string.Empty);
         // The code treats "-1" as a connection failure. In that case H5url keeps its previous
         // value.
         if (sendJson == "-1")
@@ -27,12 +24,11 @@ public class H5DownLoad : MonoBehaviour
             UIManager.GetInstance.Notices("网络连接错误！");
             return;
         }
-        UrlJson a = (UrlJson)JsonUtility.FromJson(sendJson, typeof(UrlJson));
-        result = a.result;
+        UrlJson urljson = JsonUtility.FromJson<UrlJson>(sendJson);
         // Only result "01" sets H5url. Any other code leaves it unchanged.
-        if (result== "01")
+        if (urljson.result== "01")
         {
-            UIManager.GetInstance.H5url = a.url;
+            UIManager.GetInstance.H5url = urljson.url;
         }
 
     }

@@ -75,18 +75,12 @@ public class Regist : MonoBase
 			tishi("注册手机号和验证码发送号码不符合！");
 			return;
 		}
-		string uri, key;
-
-		StringBuilder param;
-		string content;
-		string result;
-		uri = AppTools.HttpAddress + "project/pc/hasAccount.do";
-		key = AppTools.getKey();
-		param = new StringBuilder();
+		string uri = AppTools.HttpAddress + "project/pc/hasAccount.do";
+		string key = AppTools.getKey();
+		StringBuilder param = new StringBuilder();
 		param.Append("FKEY=" + key);
 		param.Append("&&ACCOUNT=" + zhanghao.text);
-		content = string.Empty; result = string.Empty;
-		content = AppTools.HTTPS(uri, param.ToString(),string.Empty);
+		string content = AppTools.HTTPS(uri, param.ToString(),string.Empty);
 		if (content == "-1" || string.IsNullOrEmpty(content))
 		{
 			Debug.Log("网络连接错误！");
@@ -94,7 +88,7 @@ public class Regist : MonoBase
 			return;
 		}
 		PcJson hasaccountjson = JsonUtility.FromJson<PcJson>(content);
-		result = hasaccountjson.result;
+		string result = hasaccountjson.result;
 		if (result == "02")
 		{
 			tishi("手机号码已存在，如忘记密码，请联系客服！");
@@ -113,21 +107,17 @@ public class Regist : MonoBase
             int pid = pd.pid;
 
             string citytext=  shi.options[shi.value].text;
-            ProvinsData pdc= LoginManager.GetInstance.provindic[provintext];
-            CityData cd= pdc.citys[citytext];
+            CityData cd= pd.citys[citytext];
             int cid = cd.cid;
             
             int caid = 0;
             if (xian.value != 0)
 			{
                 string areatext= xian.options[xian.value].text;
-                ProvinsData pdca = LoginManager.GetInstance.provindic[provintext];
-                CityData cdca = pdca.citys[citytext];
-                CityAreaData cda = cdca.cityareas[areatext];
+                CityAreaData cda = cd.cityareas[areatext];
                 caid = cda.caid;
             }
-			StringBuilder param2;
-			param2 = new StringBuilder();
+			StringBuilder param2 = new StringBuilder();
 			param2.Append("FKEY=" + key);
 			param2.Append("&&ACCOUNT=" + zhanghao.text).Append("&&NAME=" + jigou.text).
 				Append("&&PROVINCE=" + pid).Append("&&CITY=" + cid).
@@ -137,7 +127,6 @@ public class Regist : MonoBase
 				param2.Append("&&DISTRICT=" + caid);
 			}
 			param2.Append("&&LINKADDRESS=" + dizhi.text);
-			content = string.Empty; result = string.Empty;
 			uri = AppTools.HttpAddress + "project/pc/registerMember.do";
 			content = AppTools.HTTPS(uri, param2.ToString(),string.Empty);
 			if (content == "-1" || string.IsNullOrEmpty(content))
@@ -215,8 +204,7 @@ public class Regist : MonoBase
 			StringBuilder param = new StringBuilder();
 			param.Append("FKEY=" + key);
 			param.Append("&&PHONE=" + phone).Append("&&CODE=" + rep);
-			string httpconment = string.Empty;
-			httpconment = AppTools.HTTPS(uri, param.ToString(),string.Empty);
+			string httpconment = AppTools.HTTPS(uri, param.ToString(),string.Empty);
 			if (httpconment == "-1" || string.IsNullOrEmpty(httpconment))
 			{
 				Debug.Log("手机号验证码请求服务器超时");
@@ -260,10 +248,6 @@ public class Regist : MonoBase
 			LoginManager.GetInstance.Members["posttime"].SetActive(false);
 			LoginManager.GetInstance.Members["postcode"].SetActive(true);
 			tishi("验证码发送失败，请重试！");
-		}
-		finally
-		{
-
 		}
 	}
 

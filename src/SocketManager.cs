@@ -41,10 +41,8 @@ public class SocketManager : MonoBehaviour {
             // Listens only on loopback port 6666, with a backlog of 20 pending connections.
             IPAddress ip = IPAddress.Parse(this.ip);
 
-            int port = dkint;
-
             socketwatch = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-            IPEndPoint point = new IPEndPoint(ip, port);
+            IPEndPoint point = new IPEndPoint(ip, dkint);
             socketwatch.Bind(point);
             socketwatch.Listen(20);
 
@@ -93,8 +91,7 @@ public class SocketManager : MonoBehaviour {
 
             // Each client gets its own background thread, and only the latest thread is kept in
             // thread.
-            ParameterizedThreadStart pts = new ParameterizedThreadStart(recv);
-            thread = new Thread(pts);
+            thread = new Thread(recv);
             thread.IsBackground = true;
             thread.Start(connection);
         }
@@ -139,9 +136,7 @@ public class SocketManager : MonoBehaviour {
 
     private DateTime GetCurrentTime()
     {
-        DateTime currentTime = new DateTime();
-        currentTime = DateTime.Now;
-        return currentTime;
+        return DateTime.Now;
     }
 
     private void Update()

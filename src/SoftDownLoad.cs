@@ -56,10 +56,7 @@ public class SoftDownLoad : MonoBase, IPointerClickHandler {
         shuju = pg;
         if (pg<1)
         {
-            
-            float a = pg * 100;
-            string sendpg = a.ToString("f2")+"%";
-            progress.text = sendpg;
+            progress.text = (pg * 100).ToString("f2")+"%";
             downslider.value = pg;
         }
         else if (pg>=1&&pg<100f)

@@ -23,7 +23,7 @@ public class TwoDropDown : MonoBase
         xian = LoginManager.GetInstance.Members["xian"].GetComponent<Dropdown>();
 
         DropLoadsheng();
-        sheng.onValueChanged.AddListener(OnShengDropChanged); ;
+        sheng.onValueChanged.AddListener(OnShengDropChanged);
         shi.onValueChanged.AddListener(OnShiDropChanged);
 
     }

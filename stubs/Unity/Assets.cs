@@ -245,7 +245,6 @@ namespace UnityEngine
     public static class JsonUtility
     {
         public static T FromJson<T>(string json) { return JsonMapper.ToObject<T>(new JsonReader(json) { SkipNonMembers = true }); }
-        public static object FromJson(string json, Type type) { return JsonMapper.ToObject(json, type); }
         public static string ToJson(object obj) { return JsonMapper.ToJson(obj); }
     }
 
