@@ -90,7 +90,7 @@ public class ComPort : MonoBehaviour {
     /// </summary>
     public void DebugCom(int i)
     {
-        string sabc = "fffffffffffffffffffffffffffffffffffffffffffffffffffffffffffffff0";
+        string lightson = "fffffffffffffffffffffffffffffffffffffffffffffffffffffffffffffff0";
         if (i < portarray.Length)
         {
             sp = new SerialPort(portarray[i]);
@@ -120,7 +120,7 @@ public class ComPort : MonoBehaviour {
             }
             if (sp.IsOpen)
             {
-                SendData(sabc);
+                SendData(lightson);
                 Notices("您的古筝灯有没有亮？", 1);
                 noticetrue = savecom;
                 noticefalse = falsecom;
@@ -130,7 +130,6 @@ public class ComPort : MonoBehaviour {
         {
             // Past the last port, the user may still enter the course without an instrument.
             Notices("古筝没有连接，是否进入课程？", 1);
-            noticetrue = null;
             noticetrue = enterclass;
             noticefalse = null;
         }
@@ -175,7 +174,7 @@ public class ComPort : MonoBehaviour {
 
     public bool IsOpenCom(bool flag)
     {
-        bool boo = false;
+        bool isopen = false;
         if (flag)//打开串口
         {
             if (strProtName != "" && strBaudRate != "" && strDataBits != "" && strStopBits != "")
@@ -195,7 +194,7 @@ public class ComPort : MonoBehaviour {
                         sp.DataBits = int.Parse(strDataBits);// 数据位
                         sp.Open();
                     }
-                    boo = true;
+                    isopen = true;
                     enterclass();
 
                 }
@@ -211,9 +210,9 @@ public class ComPort : MonoBehaviour {
             // Throws if called with false before any port object exists.
             if (sp.IsOpen)
                 sp.Close();
-            boo = false;
+            isopen = false;
         }
-        return boo;
+        return isopen;
     }
 
     public void SendData(string receiveData)

@@ -223,13 +223,13 @@ public class DontDestoryData :MonoBase
                         }
                     }
                     //写入文件
-                    MenuJson softFileJson = new MenuJson();
+                    MenuJson menuFileJson = new MenuJson();
                     foreach (KeyValuePair<string, H5Data> item in H5DataDic)
                     {
-                        softFileJson.menukey.Add(item.Key);
-                        softFileJson.menuvalue.Add(item.Value);
+                        menuFileJson.menukey.Add(item.Key);
+                        menuFileJson.menuvalue.Add(item.Value);
                     }
-                    string json = JsonUtility.ToJson(softFileJson);
+                    string json = JsonUtility.ToJson(menuFileJson);
                     WirteToFile(json,"btn");
                 }
             }

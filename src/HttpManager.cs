@@ -79,7 +79,7 @@ public class HttpManager : MonoBase
                     }
                     fs.Write(bArr, 0, size);
                     downLength += size;
-                    progress = (float)downLength / (float)length;
+                    progress = (float)downLength / length;
                     if (act != null)
                     {
                         act(progress, softname);
@@ -152,7 +152,7 @@ public class HttpManager : MonoBase
                     }
                     fs.Write(bArr, 0, size);
                     downLength += size;
-                    progress = (float)downLength / (float)length;
+                    progress = (float)downLength / length;
                     if (bz == "H5")
                     {
                         if (UIManager.GetInstance.h5isstop)
@@ -240,17 +240,14 @@ public class HttpManager : MonoBase
         StringBuilder sb = new StringBuilder();
         sb.Append("FKEY=" + key);
         sb.Append("&&ACCOUNT=" + account);//账号和id 任意一项传值
-        string http_result = string.Empty;
-        string state = string.Empty;
-
-        http_result = AppTools.HTTPS(url, sb.ToString(), string.Empty);
+        string http_result = AppTools.HTTPS(url, sb.ToString(), string.Empty);
         if (http_result == "-1")    //http请求异常
         {
             return false;
         }
 
         PcJson result = JsonUtility.FromJson<PcJson>(http_result);
-        state = result.result;
+        string state = result.result;
         if (state == "01")
         {
             SoftDataManager.GetInstance.SoftPower.Clear();
@@ -293,8 +290,8 @@ public class HttpManager : MonoBase
     {
         UpImage head = UIManager.GetInstance.Members["head"].GetComponent<UpImage>();
         url = url.Replace("\\", "/");
-        string[] temp = url.Split('/');
-        string path = Application.persistentDataPath + "/Head/" + temp[temp.Length - 1];
+        string[] parts = url.Split('/');
+        string path = Application.persistentDataPath + "/Head/" + parts[parts.Length - 1];
         if (!File.Exists(path))
         {
             head.AddNetImage(url);

@@ -37,7 +37,7 @@ public class LuaEnvironment : MonoBehaviour
 
         luaenv = new LuaEnv();
 
-        luaenv.AddLoader(dd);
+        luaenv.AddLoader(LoadLua);
 
         if (thread == null)
         {
@@ -116,7 +116,7 @@ public class LuaEnvironment : MonoBehaviour
                     }
                     fs.Write(bArr, 0, size);
                     downLength += size;
-                    progress = (float)downLength / (float)length;
+                    progress = (float)downLength / length;
                     size = stream.Read(bArr, 0, bArr.Length);
                 }
 
@@ -164,7 +164,7 @@ public class LuaEnvironment : MonoBehaviour
         File.Delete(path + "//" + name);
     }
 
-    byte[] dd(ref string filename)
+    byte[] LoadLua(ref string filename)
     {
         if (filename == "mylua")
         {

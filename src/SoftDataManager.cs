@@ -80,21 +80,21 @@ public class SoftDataManager
     {
         Action<float, string> action = UIManager.GetInstance.ProgressSlider;
 
-        string sp = string.Empty;
-        string softname2 = string.Empty;
+        string savepath = string.Empty;
+        string unzippath = string.Empty;
         if (Application.platform == RuntimePlatform.WindowsPlayer ||
             Application.platform == RuntimePlatform.WindowsEditor)
         {
-            softname2 = panfu + "睿卡软件库(勿删)/";
-            sp = Application.persistentDataPath + "/softeware/";
+            unzippath = panfu + "睿卡软件库(勿删)/";
+            savepath = Application.persistentDataPath + "/softeware/";
         }
         else if (Application.platform == RuntimePlatform.Android ||
                  Application.platform == RuntimePlatform.IPhonePlayer)
         {
-            softname2 = Application.persistentDataPath + "/" + SoftDataList[softname].installpath;
-            sp = Application.persistentDataPath + "/" + SoftDataList[softname].savepath;
+            unzippath = Application.persistentDataPath + "/" + SoftDataList[softname].installpath;
+            savepath = Application.persistentDataPath + "/" + SoftDataList[softname].savepath;
         }
-        HttpManager.GetInstance.DownLoad(SoftDataList[softname].downpath, sp, softname, softname2, action);
+        HttpManager.GetInstance.DownLoad(SoftDataList[softname].downpath, savepath, softname, unzippath, action);
     }
 
     public void DeleZip(string softname)
@@ -121,14 +121,14 @@ public class SoftDataManager
             }
 
         }
-        string path2 = "/睿卡软件库(勿删)/" + SoftDataList[softname].installpath;
+        string installpath = "/睿卡软件库(勿删)/" + SoftDataList[softname].installpath;
         DirectoryInfo dir = null;
         if (Application.platform == RuntimePlatform.WindowsPlayer ||
                      Application.platform == RuntimePlatform.WindowsEditor)
         {
-            if (Directory.Exists(panfu + path2))
+            if (Directory.Exists(panfu + installpath))
             {
-                dir = new DirectoryInfo(panfu + path2);
+                dir = new DirectoryInfo(panfu + installpath);
             }
             else
             {
@@ -140,17 +140,17 @@ public class SoftDataManager
         {
             dir = new DirectoryInfo(Application.persistentDataPath + "/" + SoftDataList[softname].installpath);
         }
-        string p = Findexe(dir, path2, softname);
-        if (p != string.Empty)
+        string exepath = Findexe(dir, installpath, softname);
+        if (exepath != string.Empty)
         {
-            string sd = SoftDataList[softname].exename.Split('.')[0];
-            var m = Process.GetProcessesByName(sd);
-            if (m.Length >= 1)
+            string processname = SoftDataList[softname].exename.Split('.')[0];
+            var processes = Process.GetProcessesByName(processname);
+            if (processes.Length >= 1)
             {
                 return;
             }
 
-            OpenExe(p);
+            OpenExe(exepath);
 
         }
         else

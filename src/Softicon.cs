@@ -11,7 +11,7 @@ public class Softicon : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler
     public GameObject download;
     public ComPort com;
     public GameObject delbtn;
-    Button temp;
+    Button softbtn;
 
     public SoftData sd;
     SoftDownLoad sl;
@@ -22,7 +22,7 @@ public class Softicon : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler
     void Start () {
         com = Camera.main.GetComponent<ComPort>();
         beginimg = Resources.Load<Sprite>("Soft/btn_start");
-        temp = this.transform.GetComponent<Button>();
+        softbtn = this.transform.GetComponent<Button>();
         sl = download.GetComponent<SoftDownLoad>();
         // A tile restored mid-download starts paused at its saved progress. This needs a matching
         // key in OnDownLoad.
@@ -54,20 +54,20 @@ public class Softicon : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler
         if (power.text=="未下载")
         {
             // The loaded image is set for every state so the button still shows it while disabled.
-            Image img = temp.GetComponent<Image>();
+            Image img = softbtn.GetComponent<Image>();
             img.sprite = UIManager.GetInstance.dontdate.imglist[sd.loadedimg];
             SpriteState ss = new SpriteState();
             ss.highlightedSprite = UIManager.GetInstance.dontdate.imglist[sd.loadedimg];
             ss.pressedSprite = UIManager.GetInstance.dontdate.imglist[sd.loadedimg];
             ss.disabledSprite = UIManager.GetInstance.dontdate.imglist[sd.loadedimg];
-            temp.spriteState = ss;
-            temp.transition = Selectable.Transition.SpriteSwap;
-            temp.targetGraphic = img;
+            softbtn.spriteState = ss;
+            softbtn.transition = Selectable.Transition.SpriteSwap;
+            softbtn.targetGraphic = img;
             download.gameObject.SetActive(true);
             sl.progress_notices.text = "下载中";
             // The button is disabled while downloading so a second click cannot start the download
             // again.
-            temp.enabled = false;
+            softbtn.enabled = false;
             power.text = "下载中";
             power.gameObject.SetActive(false);
             sl.name = sd.softname;
@@ -79,8 +79,8 @@ public class Softicon : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler
         {
             // Rechecks access with the server. The course becomes downloadable only if the
             // refreshed SoftPower list holds this id.
-            bool flag = HttpManager.GetInstance.HttpToPower();
-            if (flag&& SoftDataManager.GetInstance.SoftPower.Contains(sd.id+""))
+            bool isonline = HttpManager.GetInstance.HttpToPower();
+            if (isonline&& SoftDataManager.GetInstance.SoftPower.Contains(sd.id+""))
             {
                 power.text = "未下载";
                 UIManager.GetInstance.Notices("已开通，正在下载！");
@@ -131,7 +131,7 @@ public class Softicon : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler
                     UIManager.GetInstance.progressdic[sd.softname] = 0;
                 }
                 
-                temp.enabled = false;
+                softbtn.enabled = false;
                 power.text = "下载中";
                 power.gameObject.SetActive(false);
                 sl.name = sd.softname;
@@ -169,7 +169,7 @@ public class Softicon : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler
         {
             UIManager.GetInstance.progressdic[sd.softname] = 0;
         }
-        temp.enabled = false;
+        softbtn.enabled = false;
         power.text = "下载中";
         power.gameObject.SetActive(false);
         sl.name = sd.softname;

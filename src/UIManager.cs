@@ -149,12 +149,12 @@ public class UIManager : ManagerBase {
 
     public void SetViewFalse()
     {
-        UIBehviour[] images = Members["View"].GetComponentsInChildren<UIBehviour>();
+        UIBehviour[] views = Members["View"].GetComponentsInChildren<UIBehviour>();
         // Starts at 1 because GetComponentsInChildren puts the component on "View" itself first,
         // which must stay visible.
-        for (int i = 1; i < images.Length; i++)
+        for (int i = 1; i < views.Length; i++)
         {
-            images[i].gameObject.SetActive(false);
+            views[i].gameObject.SetActive(false);
         }
     }
 

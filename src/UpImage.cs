@@ -87,8 +87,8 @@ public class UpImage : MonoBase
             // Backslashes are normalised first so Windows paths split on '/' as well, and a query
             // string is not part of the file name.
             url=url.Replace(@"\","/").Split('?')[0];
-            string[] url1 = url.Split('/');
-            string path = DataPath + "/Head/" + url1[url1.Length - 1];
+            string[] parts = url.Split('/');
+            string path = DataPath + "/Head/" + parts[parts.Length - 1];
             byte[] bytes=img.EncodeToPNG();
             // Local files (1) are not rewritten; the Head folder is created when missing.
             Directory.CreateDirectory(DataPath + "/Head/");
@@ -116,7 +116,7 @@ public class UpImage : MonoBase
             // compression.
             if ((fileInfo.Length / 1024 )>= limitI)
             {
-                StartCoroutine(Compress(imagePath, (str, bytes) => { action(str, bytes); }));
+                StartCoroutine(Compress(imagePath, action));
             }
             else
             {
@@ -131,7 +131,7 @@ public class UpImage : MonoBase
     /// </summary>
     IEnumerator Compress(string imagePath, Action<string, byte[]> action)
     {
-        int imaghight = 20;
+        int quality = 20;
         WWW www = new WWW("file:///" + imagePath);
         yield return www;
         if(www.error!=null)
@@ -142,11 +142,11 @@ public class UpImage : MonoBase
         else
         {
             Texture2D texture = www.texture;
-            byte[] bytes = texture.EncodeToJPG(imaghight);
-            while ((bytes.Length / 1024 )>= limitI && imaghight > 5)
+            byte[] bytes = texture.EncodeToJPG(quality);
+            while ((bytes.Length / 1024 )>= limitI && quality > 5)
             {
-                imaghight -= 5;
-                bytes = texture.EncodeToJPG(imaghight);
+                quality -= 5;
+                bytes = texture.EncodeToJPG(quality);
             }
             // Overwrites the PNG saved earlier with JPG bytes under the same name and extension.
             File.WriteAllBytes(imagePath, bytes);
